@@ -54,6 +54,17 @@ namespace EvviDor.Tests
 		}
 
 		[Fact]
+		public void FlushKeepsOrderWhenRingOverflows()
+		{
+			Log.Write("before burst");
+			Log.Flush(true);
+			for (int i = 0; i < 5000; i++)
+				Log.Write("burst " + i);
+			Log.Flush(true);
+			Assert.EndsWith(string.Concat(Enumerable.Range(5000 - 4096, 4096).Select(i => "burst " + i + "\r\n")), ReadLog());
+		}
+
+		[Fact]
 		public void ProgramStartsAndLogsEachStart()
 		{
 			string config = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

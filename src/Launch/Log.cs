@@ -57,7 +57,7 @@ namespace EvviDor.Launch
 				{
 					for (int i = 0; i < _LogLines.Length; i++)
 					{
-						int writeIndex = (lastLogWriteIndex + i + 1) % _LogLines.Length;
+						int writeIndex = (lastLogWriteIndex + i) % _LogLines.Length;
 						if (_LogLines[writeIndex] != null)
 						{
 							writer.Write(_LogLines[writeIndex] + "\r\n");

@@ -14,8 +14,8 @@ namespace EvviDor.Launch
 		static string[] _LogLines = new string[4096];
 		static int _LogIndex;
 		static int _LastLogWriteIndex;
-		static int _TimeSinceLastFlush;
-		static int _TimeSinceLastTruncate;
+		static int _LastFlushTime;
+		static int _LastTruncateTime;
 		static int _TruncateLogSize = 512000;
 
 		static Log()
@@ -42,7 +42,7 @@ namespace EvviDor.Launch
 		public static void Flush(bool force)
 		{
 			StreamWriter writer = _LogWriter;
-			if ((!force && Environment.TickCount - _TimeSinceLastFlush < 10000) ||
+			if ((!force && Environment.TickCount - _LastFlushTime < 10000) ||
 				writer == null)
 				return;
 
@@ -74,17 +74,17 @@ namespace EvviDor.Launch
 				TruncateLog();
 			}
 
-			_TimeSinceLastFlush = Environment.TickCount;
+			_LastFlushTime = Environment.TickCount;
 		}
 
 		static void TruncateLog()
 		{
 			StreamWriter writer = _LogWriter;
-			if (Environment.TickCount - _TimeSinceLastTruncate < 600000 ||
+			if (Environment.TickCount - _LastTruncateTime < 600000 ||
 				writer == null)
 				return;
 
-			_TimeSinceLastTruncate = Environment.TickCount;
+			_LastTruncateTime = Environment.TickCount;
 			if (writer.BaseStream.Length < _TruncateLogSize)
 				return;
 
